@@ -1,9 +1,5 @@
 using System.Windows.Forms;
 using Microsoft.Reporting.WinForms;
-using Patrol.Resource;
-using Patrol.ProjectClass.ModePatrol;
-using Patrol.ProjectForm.Info;
-using Patrol.Authority;
 
 
 namespace Patrol {
