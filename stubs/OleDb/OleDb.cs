@@ -151,7 +151,7 @@ namespace System.Data.OleDb
         /// </summary>
         public OleDbDataAdapter DataAdapter
         {
-            set { m_builder = new SqliteCommandBuilder(value.Inner); }
+            set { m_builder = value == null ? null : new SqliteCommandBuilder(value.Inner); }
         }
     }
 

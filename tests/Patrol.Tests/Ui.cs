@@ -21,6 +21,7 @@ namespace Patrol.Tests
     static class Ui
     {
         public static readonly List<string> Boxes = new List<string>();
+        private static Exception failure;
 
         /// <summary>
         /// A new database from schema.sql, made the program's own.
@@ -62,17 +63,21 @@ namespace Patrol.Tests
         /// </summary>
         public static void Run(Action start, params Func<bool>[] steps)
         {
-            Exception error = null;
+            failure = null;
+            Boxes.Clear();
             var thread = new Thread(() =>
             {
                 int next = 0;
+                bool busy = false;
                 var watch = Stopwatch.StartNew();
                 var timer = new System.Windows.Forms.Timer { Interval = 50 };
                 timer.Tick += (s, e) =>
                 {
+                    if (busy) return;
+                    busy = true;
                     try
                     {
-                        if (next < steps.Length && steps[next]())
+                        if (failure == null && next < steps.Length && steps[next]())
                         {
                             next++;
                             watch.Restart();
@@ -80,16 +85,16 @@ namespace Patrol.Tests
                     }
                     catch (Exception ex)
                     {
-                        error = error ?? ex;
-                        next = steps.Length;
+                        failure = failure ?? ex;
                     }
-                    if (next < steps.Length && watch.ElapsedMilliseconds > 20000)
+                    if (failure == null && next < steps.Length && watch.ElapsedMilliseconds > 20000)
+                        failure = new TimeoutException("step " + next + " still waiting; boxes: " + string.Join(" / ", Boxes));
+                    if (failure != null)
                     {
-                        error = error ?? new TimeoutException("step " + next + " still waiting; boxes: " + string.Join(" / ", Boxes));
                         next = steps.Length;
-                    }
-                    if (next >= steps.Length && error != null)
                         CloseAll();
+                    }
+                    busy = false;
                 };
                 timer.Start();
                 try
@@ -103,7 +108,7 @@ namespace Patrol.Tests
                 }
                 catch (Exception ex)
                 {
-                    error = error ?? ex;
+                    failure = failure ?? ex;
                 }
                 timer.Stop();
                 CloseAll();
@@ -111,14 +116,29 @@ namespace Patrol.Tests
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             thread.Join();
-            if (error != null)
-                throw new Exception("UI run failed: " + error.Message, error);
+            if (failure != null)
+                throw new Exception("UI run failed: " + failure.Message, failure);
         }
 
         private static void CloseAll()
         {
             foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
                 f.BeginInvoke(new Action(() => { f.DialogResult = DialogResult.Abort; f.Close(); }));
+        }
+
+        /// <summary>
+        /// Opens the main window, clicks the item that opens basicset, works through the steps and
+        /// leaves through 返回 and the main window's close.
+        /// </summary>
+        public static void Screen(string item, params Func<bool>[] steps)
+        {
+            var all = new List<Func<bool>> { On<mainform>(f => Click(f, item)) };
+            all.AddRange(steps);
+            all.Add(On<basicset>(b => Click(b, "返回")));
+            all.Add(Closed<basicset>());
+            all.Add(On<mainform>(f => f.Close()));
+            all.Add(Closed<mainform>());
+            Run(() => Application.Run(new mainform()), all.ToArray());
         }
 
         public static T Open<T>() where T : Form
@@ -153,7 +173,8 @@ namespace Patrol.Tests
         }
 
         /// <summary>
-        /// A step: when a form of type T is open, does the action on it.
+        /// A step: when a form of type T is open, does the action on it, from the message loop, so
+        /// that a dialog it opens does not hold up the steps.
         /// </summary>
         public static Func<bool> On<T>(Action<T> action) where T : Form
         {
@@ -161,12 +182,31 @@ namespace Patrol.Tests
             {
                 T form = Open<T>();
                 if (form == null) return false;
-                action(form);
+                form.BeginInvoke(new Action(() =>
+                {
+                    try { action(form); }
+                    catch (Exception ex) { failure = failure ?? ex; }
+                }));
                 return true;
             };
         }
 
-        public static Func<bool> Until(Func<bool> condition) { return condition; }
+        /// <summary>
+        /// A step: waits until no message box is open.
+        /// </summary>
+        public static Func<bool> NoBox()
+        {
+            string text;
+            return () => Box(out text) == null;
+        }
+
+        /// <summary>
+        /// A step: waits until no form of type T is open.
+        /// </summary>
+        public static Func<bool> Closed<T>() where T : Form
+        {
+            return () => Open<T>() == null;
+        }
 
         public static T Field<T>(object owner, string name)
         {
