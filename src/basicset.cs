@@ -1751,7 +1751,7 @@ namespace Patrol
                 }
                 else
                 {
-                    LuangeMode.OLED_KoDeleteData();
+                    nDeleteFlag = LuangeMode.OLED_KoDeleteData();
                 }
                 if (nDeleteFlag == 1)
                 {
