@@ -192,6 +192,22 @@ namespace Patrol.Tests
         }
 
         /// <summary>
+        /// A step: answers the open or save file dialog with this file.
+        /// </summary>
+        public static Func<bool> ChooseFile(string file)
+        {
+            return () =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogForm" && f.Visible);
+                if (dialog == null) return false;
+                dialog.Controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle != ComboBoxStyle.DropDownList).Text = file;
+                Button ok = dialog.Controls.OfType<Button>().First(b => b.Text == "Save" || b.Text == "Open");
+                dialog.BeginInvoke(new Action(ok.PerformClick));
+                return true;
+            };
+        }
+
+        /// <summary>
         /// A step: waits until no message box is open.
         /// </summary>
         public static Func<bool> NoBox()
