@@ -4,6 +4,7 @@
 // field names in a grid. No charts, paging, zoom or printing.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Data;
@@ -107,7 +108,7 @@ namespace Microsoft.Reporting.WinForms
 
         private void Render(XDocument rdl, FlowLayoutPanel body)
         {
-            var sets = new System.Collections.Generic.Dictionary<string, DataTable>();
+            var sets = new Dictionary<string, DataTable>();
             foreach (XElement set in Elements(rdl.Root, "DataSet"))
             {
                 string name = (string)set.Attribute("Name");
@@ -135,7 +136,7 @@ namespace Microsoft.Reporting.WinForms
         /// <summary>
         /// The data set's rows, one column per field, read from the source by the field's DataField.
         /// </summary>
-        private static DataTable Rows(object value, System.Collections.Generic.List<XElement> fields)
+        private static DataTable Rows(object value, List<XElement> fields)
         {
             var table = new DataTable();
             foreach (XElement field in fields)
@@ -153,7 +154,7 @@ namespace Microsoft.Reporting.WinForms
         /// A text box value: plain text, or an expression joining quoted strings and
         /// First(Fields!name.Value, "dataset") with &amp;.
         /// </summary>
-        private static string Evaluate(string expr, System.Collections.Generic.Dictionary<string, DataTable> sets)
+        private static string Evaluate(string expr, Dictionary<string, DataTable> sets)
         {
             if (!expr.StartsWith("="))
                 return expr;
@@ -168,7 +169,7 @@ namespace Microsoft.Reporting.WinForms
             return sb.ToString();
         }
 
-        private static System.Collections.Generic.IEnumerable<XElement> Elements(XElement parent, string name)
+        private static IEnumerable<XElement> Elements(XElement parent, string name)
         {
             return parent.Descendants().Where(e => e.Name.LocalName == name);
         }
