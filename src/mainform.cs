@@ -60,7 +60,7 @@ namespace Patrol
         private string[] getPeriod(string strsql)
         {
             string[] period = { "", "" };
-            OleDbConnection cn = new OleDbConnection("Provider=Microsoft.Jet.Oledb.4.0;Data Source=" + LuangeMode.mMdbPath + ";Jet OLEDB:Database Password=" + Properties.Resources.PWD);
+            OleDbConnection cn = new OleDbConnection(Model.SysVariate.ConnStr);
             try
             {
                 cn.Open();
