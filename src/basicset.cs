@@ -271,7 +271,7 @@ namespace Patrol
             int i1 = 0;
             int i2 = 0;
             // Each read is retried up to four more times, after waits of 100, 200, 300 and 400 ms.
-            // If all of them fail, the loop stops and keeps the records read so far.
+            // If all of them fail, the loop stops and only the records read so far are analysed.
             do{
                 // With nstep 1 and ncount 3, the start indexes are 0, 1, 2 and 3, so there are
                 // four reads. Only the first ncount records are analysed below.
@@ -298,6 +298,7 @@ namespace Patrol
                 }
                 if (findID != 1)
                 {
+                    ncount = i1;
                     break;
                 }
 
@@ -342,11 +343,13 @@ namespace Patrol
                 }
                 catch (InvalidOperationException error)
                 {
+                    m_flag = false;
                     MessageBox.Show(error.Message);
                     return;
                 }
                 catch (OleDbException error)
                 {
+                    m_flag = false;
                     MessageBox.Show(error.Message);
                     return;
                 }
@@ -397,6 +400,7 @@ namespace Patrol
             }
             catch (Exception error)
             {
+                m_flag = false;
                 MessageBox.Show(error.Message);
                 return;
             }
@@ -566,11 +570,13 @@ namespace Patrol
                 }
                 catch (InvalidOperationException error)
                 {
+                    m_flag = false;
                     MessageBox.Show(error.Message);
                     return;
                 }
                 catch (OleDbException error)
                 {
+                    m_flag = false;
                     MessageBox.Show(error.Message);
                     return;
                 }
@@ -614,6 +620,7 @@ namespace Patrol
             }
             catch (Exception error)
             {
+                m_flag = false;
                 MessageBox.Show(error.Message);
                 return;
             }
@@ -733,22 +740,22 @@ namespace Patrol
             MessageBox.Show(str);
         }
 
-        private delegate void dg_AddRecord(string str1,string str2);
+        private delegate void dg_AddRecord(string str1,string str2,string str3);
         /// <summary>
-        /// Writes by column index: ID, name, empty note, then m_nMode into the hidden column. This
-        /// depends on the column order set in basicset_Load.
+        /// Writes by column index: ID, name, note (empty unless given), then m_nMode into the hidden
+        /// column. This depends on the column order set in basicset_Load.
         /// </summary>
-        private void myAddRecord(string str1,string str2)
+        private void myAddRecord(string str1,string str2,string str3 = "")
         {
             if (this.InvokeRequired)
             {
-                this.Invoke(new dg_AddRecord(myAddRecord), new object[] { str1,str2 });
+                this.Invoke(new dg_AddRecord(myAddRecord), new object[] { str1,str2,str3 });
                 return;
             }
             DataRow myRow = m_dt.NewRow();
             myRow[0] = str1;
             myRow[1] = str2;
-            myRow[2] = "";
+            myRow[2] = str3;
             myRow[3] = m_nMode;
             m_dt.Rows.Add(myRow);
         }
@@ -772,7 +779,7 @@ namespace Patrol
                 this.Invoke(new dg_Update(myAddNumber), new object[] { ncount });
                 return;
             }
-            ncount++;
+            m_nCount = ncount + 1;
         }
 
         private delegate void dg_Refash();
@@ -789,6 +796,7 @@ namespace Patrol
                 return;
             }
             // Leaving the current cell pushes an edit in progress into m_dt before the update.
+            Point cell = dataGridView1.CurrentCellAddress;
             dataGridView1.CurrentCell = null;
             m_db.DataAdapter = m_da;
             try
@@ -797,6 +805,9 @@ namespace Patrol
             }
             catch (Exception error)
             {
+                // Without AcceptChanges the list is not reset, so nothing else brings the current
+                // cell back for the handlers that read it next.
+                if (cell.Y >= 0) dataGridView1.CurrentCell = dataGridView1[cell.X, cell.Y];
                 MessageBox.Show(error.Message);
                 return;
             }
@@ -1166,6 +1177,7 @@ namespace Patrol
             }
             catch (OleDbException error)
             {
+                m_flag = false;
                 MessageBox.Show(error.Message);
                 return;
             }
@@ -1527,16 +1539,17 @@ namespace Patrol
             DataTable data = new DataTable();
             IWorkbook workbook = null;
             string sheetName = "";
+            FileStream fs = null;
                 #region 打开文件
                 try
                 {
-                    FileStream fs = new FileStream(m_strFileName, FileMode.Open, FileAccess.Read);
+                    fs = new FileStream(m_strFileName, FileMode.Open, FileAccess.Read);
                     // ".xlsx" is tested first because every ".xlsx" name also contains ".xls".
-                    if (m_strFileName.IndexOf(".xlsx") > 0) // 2007版本
+                    if (m_strFileName.ToLower().IndexOf(".xlsx") > 0) // 2007版本
                     {
                         workbook = new XSSFWorkbook(fs);
                     }
-                    else if (m_strFileName.IndexOf(".xls") > 0) // 2003版本
+                    else if (m_strFileName.ToLower().IndexOf(".xls") > 0) // 2003版本
                     {
                         workbook = new HSSFWorkbook(fs);
                     }
@@ -1595,6 +1608,8 @@ namespace Patrol
                     {
                         
                         row = sheet.GetRow(hang);
+                        // A row never written is not there at all.
+                        if (row == null) continue;
 
                         int nColumnNum = row.LastCellNum;
                         // A row without cells ends the import early and is treated as completed.
@@ -1648,7 +1663,7 @@ namespace Patrol
                             {
                                 nInputNumber++;
                                 string tmpstr = str[1];
-                                myAddRecord(str[0], tmpstr);
+                                myAddRecord(str[0], tmpstr, str[2]);
 
                                 myUpdateDG(m_nCount);
                                 myBasicQuery mytable = new myBasicQuery(str[0], tmpstr, m_nMode);
@@ -1713,6 +1728,7 @@ namespace Patrol
                     m_flag = false;
                     MessageBox.Show("异常:" + error.Message);
                     if (workbook != null) workbook.Close();
+                    if (fs != null) fs.Close();
                     return ;
                 }
                 #endregion

@@ -50,6 +50,7 @@ namespace Patrol
           }
           catch (System.Data.OleDb.OleDbException ex) {
             MessageBox.Show(ex.Message);
+            Conn.Close();
             return;
           }
           while (dR.Read()){

@@ -70,6 +70,7 @@ namespace Patrol
             this.reportViewer1.LocalReport.ReportEmbeddedResource = "Patrol.gRecordListCheckpoint.rdlc";
             this.reportViewer1.Dock = DockStyle.Fill;
             this.reportViewer1.Location = new System.Drawing.Point(0, 0);
+            base.ResumeLayout(false);
             // These must run before the SoftInfo rows are added, because they create m_person,
             // m_patrol and m_dtime.
             this.Init_Person();
@@ -120,6 +121,7 @@ namespace Patrol
             catch (Exception ex2)
             {
                 MessageBox.Show(ex2.Message);
+                oleDbConnection.Close();
                 return;
             }
             int count = selectTable.Rows.Count;
@@ -162,6 +164,7 @@ namespace Patrol
             catch (Exception ex3)
             {
                 MessageBox.Show(ex3.Message);
+                oleDbConnection.Close();
                 return;
             }
             count = selectTable.Rows.Count;
@@ -195,6 +198,7 @@ namespace Patrol
             catch (Exception ex4)
             {
                 MessageBox.Show(ex4.Message);
+                oleDbConnection.Close();
                 return;
             }
             count = selectTable.Rows.Count;
@@ -231,6 +235,7 @@ namespace Patrol
             {
                 // Unlike the other three queries, this message also shows the query text.
                 MessageBox.Show(ex5.Message + text);
+                oleDbConnection.Close();
                 return;
             }
             count = selectTable.Rows.Count;
@@ -309,6 +314,7 @@ namespace Patrol
             this.reportViewer2.LocalReport.ReportEmbeddedResource = "Patrol.gRecordListPerson.rdlc";
             this.reportViewer2.Dock = DockStyle.Fill;
             this.reportViewer2.Location = new System.Drawing.Point(0, 0);
+            base.ResumeLayout(false);
         }
 
         /// <summary>
@@ -334,6 +340,7 @@ namespace Patrol
             this.reportViewer3.LocalReport.ReportEmbeddedResource = "Patrol.gRecordListPatrolno.rdlc";
             this.reportViewer3.Dock = DockStyle.Fill;
             this.reportViewer3.Location = new System.Drawing.Point(0, 0);
+            base.ResumeLayout(false);
         }
 
         /// <summary>
@@ -359,6 +366,7 @@ namespace Patrol
             this.reportViewer4.LocalReport.ReportEmbeddedResource = "Patrol.gRecordListDateTime.rdlc";
             this.reportViewer4.Dock = DockStyle.Fill;
             this.reportViewer4.Location = new System.Drawing.Point(0, 0);
+            base.ResumeLayout(false);
         }
 
         public string ST

@@ -29,6 +29,24 @@ namespace Patrol.Tests
             Ui.Field<Button>(d, "button1").PerformClick();
         }
 
+        /// <summary>
+        /// In 巡检点设置, adds a number that is there already, which the database refuses, then
+        /// works through the steps and leaves, answering the refusal shown again on the way out.
+        /// </summary>
+        static void AfterARefusedAdd(params Func<bool>[] steps)
+        {
+            var all = new List<Func<bool>>
+            {
+                Ui.On<mainform>(f => Ui.Click(f, "巡检点设置")),
+                Ui.On<basicset>(b => Ui.Click(b, "增加")),
+                Ui.On<ambasic>(d => Fill(d, "0A0B0C0D01", "", "")),
+                Ui.Answer(),
+            };
+            all.AddRange(steps);
+            all.AddRange(new[] { Ui.On<basicset>(b => Ui.Click(b, "返回")), Ui.Answer(), Ui.Closed<basicset>(), Ui.On<mainform>(f => f.Close()), Ui.Closed<mainform>() });
+            Ui.Run(() => Application.Run(new mainform()), all.ToArray());
+        }
+
         const string Seed = "insert into tButton(s_buttonid,s_buttonname,s_buttonnote,s_buttontype) values('0A0B0C0D01','大门','',0),('0A0B0C0D02','后门','',0),('0B00000001','张三','',1),('0C00000001','火警','',2);"
             + "insert into tPatrolNo(s_patrolnum,s_patrolname,s_patrolnote,s_no,s_data) values('0909012C','一号机','',3,'')";
 
@@ -80,6 +98,13 @@ namespace Patrol.Tests
             Assert.Equal("0B00000001,张三", shown);
             Assert.Equal(new[] { "0B00000001|李四|夜班" }, Ui.Rows("select s_buttonid,s_buttonname,s_buttonnote from tButton where s_buttontype=1"));
             Assert.Equal(new[] { "修改:人员编号:0B00000001 名称:李四 原名称:张三|6" }, Ui.Rows("select s_data,s_mode from tOperatorRz"));
+
+            AfterARefusedAdd(
+                Ui.On<basicset>(b => Ui.Click(b, "修改")),
+                Ui.Answer(),
+                Ui.On<ambasic>(d => { shown = Ui.Field<TextBox>(d, "textBox2").Text; d.Close(); }),
+                Ui.Closed<ambasic>());
+            Assert.Equal("大门", shown);
         }
 
         [Fact]
@@ -95,6 +120,12 @@ namespace Patrol.Tests
             Assert.Equal(2, Ui.Boxes.Count(t => t == "请确认是否要删除编号为:0909012C"));
             Assert.Empty(Ui.Rows("select * from tPatrolNo"));
             Assert.Equal(new[] { "删除:巡检器 编号:0909012C 名称:一号机|6" }, Ui.Rows("select s_data,s_mode from tOperatorRz"));
+
+            AfterARefusedAdd(
+                Ui.On<basicset>(b => Ui.Click(b, "删除")),
+                Ui.Answer(),
+                Ui.Answer(DialogResult.No));
+            Assert.Equal("请确认是否要删除编号为:0A0B0C0D01", Ui.Boxes[2]);
         }
 
         [Fact]

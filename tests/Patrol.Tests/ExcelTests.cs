@@ -77,7 +77,7 @@ namespace Patrol.Tests
             Assert.Contains("卡号,不符合卡号规则", listed);
             Assert.Contains("0A0B0C0D01 已注册:大门(巡更点)", listed);
             Assert.Contains("XYZ,不符合卡号规则", listed);
-            Assert.Equal(new[] { "0B0C0D0E0F|赵六||1" }, Ui.Rows("select s_buttonid,s_buttonname,s_buttonnote,s_buttontype from tButton where s_buttontype=1"));
+            Assert.Equal(new[] { "0B0C0D0E0F|赵六|夜班|1" }, Ui.Rows("select s_buttonid,s_buttonname,s_buttonnote,s_buttontype from tButton where s_buttontype=1"));
             Assert.Equal(new[] { "数据导入-增加:人员:1个|6" }, Ui.Rows("select s_data,s_mode from tOperatorRz"));
         }
     }

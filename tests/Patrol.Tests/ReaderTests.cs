@@ -89,6 +89,22 @@ namespace Patrol.Tests
         }
 
         [Fact]
+        public void AFailedLoadOfTheTagsLeavesTheScreenUsable()
+        {
+            foreach (string reader in new[] { "USB 300", "OLED 1A2B3C4D" })
+            {
+                string file = Ui.NewDatabase();
+                Attach(reader, "0A0B0C0D01");
+                Ui.Screen("巡检点设置",
+                    Ui.On<basicset>(b => { Ui.Sql(file, "drop table tButton"); Ui.Click(b, "采集数据"); }),
+                    Ui.Answer(),
+                    Ui.On<basicset>(b => Ui.Click(b, "采集数据")),
+                    Ui.Answer());
+                Assert.Equal(new[] { "no such table: tButton" }, Ui.Boxes.Distinct().Select(t => t.Split('\n').Last()));
+            }
+        }
+
+        [Fact]
         public void ClearingEmptiesTheReaderAndLogsIt()
         {
             foreach (string reader in new[] { "USB 300", "OLED 1A2B3C4D" })

@@ -67,6 +67,7 @@ namespace Patrol.Tests
             Ui.NewDatabase("insert into tRecord values('0909012C','大门','张三','2024-03-01 08:00:00'),('0909012C','大门','李四','2024-03-01 20:00:00'),"
                 + "('09090200','后门','张三','2024-03-02 08:00:00'),('0909012C','',  '张三','2024-03-02 09:00:00')");
             var shown = new List<List<string>>();
+            bool resized = false;
             Ui.Run(() => Application.Run(new mainform()),
                 Ui.On<mainform>(f => Ui.Click(f, "图表统计")),
                 Ui.On<gPrintRecord>(g =>
@@ -77,6 +78,10 @@ namespace Patrol.Tests
                         tabs.SelectedIndex = i;
                         shown.Add(Shown(g, "reportViewer" + (i + 1)));
                     }
+                    // The tabs follow the window when it is resized.
+                    g.WindowState = FormWindowState.Normal;
+                    g.ClientSize = new System.Drawing.Size(500, 300);
+                    resized = Ui.Field<TabControl>(g, "tabControl1").Size == g.ClientSize;
                     g.Close();
                 }),
                 Ui.Closed<gPrintRecord>(),
@@ -86,6 +91,7 @@ namespace Patrol.Tests
             Assert.Equal(new[] { "巡检管理 人员统计 2024-03-01 - 2024-03-02", "张三|3|1", "李四|1|1" }, shown[1]);
             Assert.Equal(new[] { "巡检管理 巡检器统计 2024-03-01 - 2024-03-02", "0909012C|3|1", "09090200|1|1" }, shown[2]);
             Assert.Equal(new[] { "巡检管理 日期统计 2024-03-01 - 2024-03-02", "2024-03-01|2|1", "2024-03-02|2|1" }, shown[3]);
+            Assert.True(resized);
         }
 
         [Fact]

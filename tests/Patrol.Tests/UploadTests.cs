@@ -121,6 +121,19 @@ namespace Patrol.Tests
         }
 
         [Fact]
+        public void AFailedLoadOfTheReadersLeavesTheScreenUsable()
+        {
+            string file = Ui.NewDatabase(Staff);
+            Ui.Screen("人员设置",
+                Ui.On<basicset>(b => { Ui.Sql(file, "drop table tPatrolNo"); Ui.Click(b, "上传数据"); }),
+                Ui.Answer(),
+                Ui.On<basicset>(b => Ui.Click(b, "上传数据")),
+                Ui.Answer());
+            Assert.Single(Ui.Boxes.Distinct());
+            Assert.Contains("no such table", Ui.Boxes[0]);
+        }
+
+        [Fact]
         public void TheButtonIsShownForCheckpointsAndStaffOnly()
         {
             Ui.NewDatabase();
