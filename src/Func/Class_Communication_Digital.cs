@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO.Ports;
 using System.Threading;
 using System.Globalization;
+using System.Runtime.CompilerServices;
 using Patrol.Model;
 namespace Patrol.Func
 {
@@ -19,7 +20,7 @@ namespace Patrol.Func
         private SerialPort _SerialPort1;
         private String _PortName;
         private Int32 _BaudRate;
-        private Boolean _Disposing = false;
+        private volatile Boolean _Disposing = false;
         /// <summary>
         /// _Frm may be null, and then no progress or text is shown. Every use checks for null
         /// first.
@@ -54,8 +55,12 @@ namespace Patrol.Func
             // This is set first so the polling loops in the upload methods, which test _Disposing,
             // stop writing and leave.
             this._Disposing = true;
+            // A call still running holds this object's lock. It sees the flag and closes the port
+            // itself, so the port is not closed under it.
+            if (!Monitor.TryEnter(this)) return;
             if (_SerialPort1.IsOpen) _SerialPort1.Close();
             _SerialPort1.Dispose();
+            Monitor.Exit(this);
         }
         /// <summary>
         /// 析构
@@ -156,6 +161,7 @@ namespace Patrol.Func
         /// Sends 0x30, 0x30, 0x50 and then the first four hex digits of BarNum as two bytes, 20 ms
         /// apart. BarNum needs at least 4 hex characters, and nothing is read back.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public Boolean Download_BarNumber_LanJinGang(Int32 Time_out, String BarNum, out String ErrorMsg)
         {
             //下载模式
@@ -217,6 +223,7 @@ namespace Patrol.Func
         /// <param name="ErrorMsg">错误信息</param>
         /// <param name="List_DeviceData_Ls">数据列表</param>
         /// <returns>是否成功上传</returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public Boolean Upload_3000EF(Int32 Time_out, DateTime CorrectionTime, out String ErrorMsg, out List<Class_DeviceData_3000EF> List_DeviceData_Ls)
         {
             // The list is created before anything else, so it is non-null on every return. On a
@@ -273,8 +280,8 @@ namespace Patrol.Func
                 }
 
                 // The header is 9 bytes: bytes 1-2 are the device number and bytes 4-6 the count.
-                // Until all 9 are buffered, the else branch discards input and resends 0x55 about
-                // every 20 ms.
+                // Until all 9 are buffered, the else branch discards input and resends 0x55, then
+                // waits 20 ms plus the time 9 bytes take at the baud rate (10 bits a byte).
                 if (this._SerialPort1.BytesToRead >= 9)
                 {
                     byte[] Data_Recv = new byte[9];
@@ -328,6 +335,7 @@ namespace Patrol.Func
                                         return false;
                                     }
                                 }
+                                if (this._Disposing) break;
 
                                 Data_Recv = new byte[9];
                                 this._SerialPort1.Read(Data_Recv, 0, 9);
@@ -396,6 +404,7 @@ namespace Patrol.Func
                                         return false;
                                     }
                                 }
+                                if (this._Disposing) break;
 
                                 Data_Recv = new byte[9];
                                 this._SerialPort1.Read(Data_Recv, 0, 9);
@@ -496,21 +505,22 @@ namespace Patrol.Func
                     //继电器初始化指令:爷电器未初始化：控制码（0x55），继电器初始化：控制码（0x30）
                     Data_Send[0] = 0x55;
                     this._SerialPort1.Write(Data_Send, 0, 1);
-                    Thread.Sleep(20);
+                    Thread.Sleep(20 + 90000 / this._BaudRate);
                 }
             }
-            // This is reached only when _Disposing stops the loops, and it reports success with
-            // whatever records were gathered.
+            // This is reached only when _Disposing stops the loops: false with an empty ErrorMsg,
+            // and the list holds the records gathered so far.
             Thread.Sleep(100);
             this._SerialPort1.Close();
             ErrorMsg = "";
-            return true;
+            return false;
         }
         /// <summary>
         /// This is the same exchange as Upload_3000EF, with three differences. It wakes the device
         /// with 100 zero bytes instead of 0x30, it uses fixed 6 s and 3 s waits, and it echoes each
         /// record to the form's text box.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public Boolean Upload_3000EF_Display(Int32 Time_out, DateTime CorrectionTime, out String ErrorMsg, out List<Class_DeviceData_3000EF> List_DeviceData_Ls)
         {
             List_DeviceData_Ls = new List<Class_DeviceData_3000EF>();
@@ -573,6 +583,12 @@ namespace Patrol.Func
                     return false;
                 }
             }
+            if (this._Disposing)
+            {
+                this._SerialPort1.Close();
+                ErrorMsg = "";
+                return false;
+            }
             byte[] Data_Recv = new byte[9];
             this._SerialPort1.Read(Data_Recv, 0, 9);
 
@@ -619,6 +635,7 @@ namespace Patrol.Func
                                 return false;
                             }
                         }
+                        if (this._Disposing) break;
 
                         Data_Recv = new byte[9];
                         this._SerialPort1.Read(Data_Recv, 0, 9);
@@ -677,6 +694,7 @@ namespace Patrol.Func
                                 return false;
                             }
                         }
+                        if (this._Disposing) break;
 
                         Data_Recv = new byte[9];
                         this._SerialPort1.Read(Data_Recv, 0, 9);
@@ -763,12 +781,13 @@ namespace Patrol.Func
             this._SerialPort1.Close();
             ErrorMsg = "";
 
-            return true;
+            return false;
         }
         /// <summary>
         /// The 3000R variant uses an 8-byte header and receives records in 96-byte blocks of twelve
         /// 8-byte records. It has no 0xFF end frame, and it sets the clock from a string.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public Boolean Upload_3000R(Int32 Time_out, String CalibrationTime, out String ErrorMsg, out List<Class_DeviceData_3000EF> List_DeviceData_Ls)
         {
             List_DeviceData_Ls = new List<Class_DeviceData_3000EF>();
@@ -820,6 +839,12 @@ namespace Patrol.Func
                     return false;
                 }
             }
+            if (this._Disposing)
+            {
+                this._SerialPort1.Close();
+                ErrorMsg = "";
+                return false;
+            }
             byte[] Data_Recv = new byte[8];
             this._SerialPort1.Read(Data_Recv, 0, 8);
 
@@ -857,6 +882,12 @@ namespace Patrol.Func
                             this._SerialPort1.Close();
                             return false;
                         }
+                    }
+                    if (this._Disposing)
+                    {
+                        this._SerialPort1.Close();
+                        ErrorMsg = "";
+                        return false;
                     }
                     Data_Recv = new byte[96];
                     this._SerialPort1.Read(Data_Recv, 0, 96);

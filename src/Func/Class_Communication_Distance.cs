@@ -4,6 +4,7 @@ using Patrol.Base;
 using System.IO.Ports;
 using System.Windows.Forms;
 using System.Net;
+using System.Runtime.CompilerServices;
 using Patrol.Model;
 
 namespace Patrol.Func
@@ -27,7 +28,7 @@ namespace Patrol.Func
         int _BaudRate = 0;
         string _PortName = "";
         int _TimeOut = 3;
-        bool _Disposing = false;
+        volatile bool _Disposing = false;
         /// <summary>
         /// Overwritten by each ReadBytes call. Its contents are valid only until the next read.
         /// </summary>
@@ -80,9 +81,14 @@ namespace Patrol.Func
             // Set before closing so ReadBytes and the exchange loops stop. It is never cleared
             // again on this instance.
             _Disposing = true;
+            // A call still running holds this object's lock. It sees the flag and closes the port
+            // itself, so the port is not closed under it.
+            if (!System.Threading.Monitor.TryEnter(this))
+                return;
             if(_SerialPort1.IsOpen)
               _SerialPort1.Close();
             _SerialPort1.Dispose();
+            System.Threading.Monitor.Exit(this);
         }
         ~Class_Communication_Distance()
         {
@@ -220,6 +226,7 @@ namespace Patrol.Func
         /// <param name="IP">服务器IP</param>
         /// <param name="PortNum">服务器端口号</param>
         /// <returns></returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool DownloadDeviceInfor(string ReaderNum,IPAddress IP,int PortNum)
         {
             //打开串口
@@ -306,6 +313,7 @@ namespace Patrol.Func
                     if (!ReadBytes(NumReceive))
                     {
                         _ErrorMsg = "通讯超时！";
+                        _SerialPort1.Close();
                         return false;
                     }
 
@@ -315,6 +323,7 @@ namespace Patrol.Func
                     if (CrcCheck != _BytesReceive[NumReceive - 1])
                     {
                         _ErrorMsg = "通讯校验失败";
+                        _SerialPort1.Close();
                         return false;
                     }
 
@@ -333,6 +342,7 @@ namespace Patrol.Func
                     if (!ReadBytes(NumReceive))
                     {
                         _ErrorMsg = "通讯超时！";
+                        _SerialPort1.Close();
                         return false;
                     }
                     ReceiveByte = new byte[NumReceive - 1];
@@ -343,6 +353,7 @@ namespace Patrol.Func
                     if (CrcCheck2 != _BytesReceive[NumReceive - 1])
                     {
                         _ErrorMsg = "通讯校验失败";
+                        _SerialPort1.Close();
                         return false;
                     }
 
@@ -361,7 +372,8 @@ namespace Patrol.Func
 
                     // The reader number must be hex digits. It is left-padded to 8 and taken as
                     // four bytes, e.g. "1234" gives 00 00 12 34. Characters after the eighth are
-                    // ignored, and a non-hex character makes StringToBytes throw.
+                    // ignored, and a non-hex character makes StringToBytes throw, after the port is
+                    // closed.
                     string Ls_ReaderNum = ReaderNum.PadLeft(8, '0');
 
                     HexStr2 = "";
@@ -380,7 +392,15 @@ namespace Patrol.Func
                     // bytes (4 number + 4 IP + 2 port) that UploadReaderInfor reads back.
                     HexStr2 += PortNum.ToString("X4");
 
-                    CrcBytes = StringToBytes(HexStr2);
+                    try
+                    {
+                        CrcBytes = StringToBytes(HexStr2);
+                    }
+                    catch
+                    {
+                        _SerialPort1.Close();
+                        throw;
+                    }
                     CrcCheck2 = Crc8((byte)CrcCheck, CrcBytes, CrcBytes.Length);       //crc-8 校验
 
                     SendByte = new byte[ReceiveByte.Length + 1 + CrcBytes.Length + 1];
@@ -400,6 +420,7 @@ namespace Patrol.Func
                     if (!ReadBytes(NumReceive))
                     {
                         _ErrorMsg = "通讯超时！";
+                        _SerialPort1.Close();
                         return false;
                     }
 
@@ -419,6 +440,7 @@ namespace Patrol.Func
                     else
                     {
                         _ErrorMsg = "通讯校验失败";
+                        _SerialPort1.Close();
                         return false;
                     }
                 }
@@ -451,13 +473,15 @@ namespace Patrol.Func
             System.Threading.Thread.Sleep(100);
             _SerialPort1.Close();
 
-            return true;
+            // Disposal ends the exchange early.
+            return !_Disposing;
         }
 
         #endregion
 
 
         #region "时间校正"
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool CorrectionTime(DateTime ServerTime)
         {
             //打开串口
@@ -532,6 +556,7 @@ namespace Patrol.Func
                     if (!ReadBytes(NumReceive))
                     {
                         _ErrorMsg = "通讯超时！";
+                        _SerialPort1.Close();
                         return false;
                     }
 
@@ -541,6 +566,7 @@ namespace Patrol.Func
                     if (CrcCheck != _BytesReceive[NumReceive - 1])
                     {
                         _ErrorMsg = "通讯校验失败";
+                        _SerialPort1.Close();
                         return false;
                     }
 
@@ -555,6 +581,7 @@ namespace Patrol.Func
                     if (!ReadBytes(NumReceive))
                     {
                         _ErrorMsg = "通讯超时！";
+                        _SerialPort1.Close();
                         return false;
                     }
                     ReceiveByte = new byte[NumReceive - 1];
@@ -563,6 +590,7 @@ namespace Patrol.Func
                     if (CrcCheck2 != _BytesReceive[NumReceive - 1])
                     {
                         _ErrorMsg = "通讯校验失败";
+                        _SerialPort1.Close();
                         return false;
                     }
 
@@ -614,6 +642,7 @@ namespace Patrol.Func
                     if (!ReadBytes(NumReceive))
                     {
                         _ErrorMsg = "通讯超时！";
+                        _SerialPort1.Close();
                         return false;
                     }
 
@@ -631,6 +660,7 @@ namespace Patrol.Func
                     else
                     {
                         _ErrorMsg = "通讯校验失败";
+                        _SerialPort1.Close();
                         return false;
                     }
                 }
@@ -660,7 +690,8 @@ namespace Patrol.Func
             System.Threading.Thread.Sleep(100);
             _SerialPort1.Close();
 
-            return true;
+            // Disposal ends the exchange early.
+            return !_Disposing;
         }
 
 
@@ -668,6 +699,7 @@ namespace Patrol.Func
 
 
         #region "删除所有巡检数据"
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool DeleteReaderData()
         {
             //打开串口
@@ -745,6 +777,7 @@ namespace Patrol.Func
                     if (!ReadBytes(NumReceive))
                     {
                         _ErrorMsg = "通讯超时！";
+                        _SerialPort1.Close();
                         return false;
                     }
 
@@ -762,6 +795,7 @@ namespace Patrol.Func
                     else
                     {
                         _ErrorMsg = "通讯校验失败";
+                        _SerialPort1.Close();
                         return false;
                     }
                 }
@@ -791,7 +825,8 @@ namespace Patrol.Func
             System.Threading.Thread.Sleep(100);
             _SerialPort1.Close();
 
-            return true;
+            // Disposal ends the exchange early.
+            return !_Disposing;
         }
 
 
@@ -804,6 +839,7 @@ namespace Patrol.Func
         /// 读取读卡器当前配置信息，包括：编号，IP，端口号。
         /// </summary>
         /// <returns></returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool UploadReaderInfor()
         {
             //打开串口
@@ -877,6 +913,7 @@ namespace Patrol.Func
                     if (!ReadBytes(NumReceive))
                     {
                         _ErrorMsg = "通讯超时！";
+                        _SerialPort1.Close();
                         return false;
                     }
 
@@ -897,6 +934,7 @@ namespace Patrol.Func
                     else
                     {
                         _ErrorMsg = "通讯校验失败";
+                        _SerialPort1.Close();
                         return false;
                     }
                 }
@@ -929,6 +967,7 @@ namespace Patrol.Func
                     if (!ReadBytes(NumReceive))
                     {
                         _ErrorMsg = "通讯超时！";
+                        _SerialPort1.Close();
                         return false;
                     }
 
@@ -963,6 +1002,7 @@ namespace Patrol.Func
                     else
                     {
                         _ErrorMsg = "通讯校验失败";
+                        _SerialPort1.Close();
                         return false;
                     }
                 }
@@ -993,12 +1033,14 @@ namespace Patrol.Func
             System.Threading.Thread.Sleep(100);
             _SerialPort1.Close();
 
-            return true;
+            // Disposal ends the exchange early.
+            return !_Disposing;
         }
 #endregion
 
 
          #region "上传所有卡数据"
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool UploadReaderData()
         {
             //打开串口
@@ -1084,6 +1126,7 @@ namespace Patrol.Func
                     if (!ReadBytes(NumReceive))
                     {
                         _ErrorMsg = "通讯超时！";
+                        _SerialPort1.Close();
                         return false;
                     }
 
@@ -1114,6 +1157,7 @@ namespace Patrol.Func
                     else
                     {
                         _ErrorMsg = "通讯校验失败";
+                        _SerialPort1.Close();
                         return false;
                     }
                 }
@@ -1147,6 +1191,7 @@ namespace Patrol.Func
                     if (!ReadBytes(NumReceive))
                     {
                         _ErrorMsg = "通讯超时！";
+                        _SerialPort1.Close();
                         return false;
                     }
 
@@ -1200,6 +1245,7 @@ namespace Patrol.Func
                     else
                     {
                         _ErrorMsg = "通讯校验失败";
+                        _SerialPort1.Close();
                         return false;
                     }
                 }
@@ -1233,7 +1279,8 @@ namespace Patrol.Func
             System.Threading.Thread.Sleep(100);
             _SerialPort1.Close();
 
-            return true;
+            // Disposal ends the exchange early.
+            return !_Disposing;
         }
         #endregion
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.IO.Ports;
 using System.IO;
+using System.Runtime.CompilerServices;
 using Patrol;
 using Patrol.Model;
 
@@ -28,7 +29,7 @@ namespace Patrol.Func
         /// Set by Dispose. Every wait loop checks it, so a wait running on another thread stops on
         /// its next pass.
         /// </summary>
-        private bool _Disposing = false;
+        private volatile bool _Disposing = false;
         private FrmSj_Sc _Frm = null;
 
         /// <summary>
@@ -71,12 +72,16 @@ namespace Patrol.Func
         /// <param name="disposing">是否手工调用</param>
         protected void Dispose(bool disposing)
         { 
-            // The flag is set before the port closes, so loops that are still polling leave on
-            // their next check.
+            // The flag is set first, so loops that are still polling leave on their next check.
             _Disposing = true;
+            // A call still running holds this object's lock. It sees the flag and closes the port
+            // itself, so the port is not closed under it.
+            if (!System.Threading.Monitor.TryEnter(this))
+                return;
             if (_SerialPort1.IsOpen)
                 _SerialPort1.Close();
             _SerialPort1.Dispose();
+            System.Threading.Monitor.Exit(this);
         }
 
         /// <summary>
@@ -209,6 +214,7 @@ namespace Patrol.Func
         ///<param name="Time_out">超时时间</param>
         /// <param name="ErrorMsg">输出错误消息</param>
         /// <param name="Finger_Data">返回指纹数据</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool Upload_User_Finger(int Time_out, out string ErrorMsg, out string Finger_Data)
         {
             #region 串口状态
@@ -264,8 +270,8 @@ namespace Patrol.Func
             #endregion
 
             Finger_Data = "";
-            // When disposal ends the wait, this returns false with an empty ErrorMsg and leaves
-            // closing the port to Dispose.
+            // When disposal ends the wait, this closes the port and returns false with an empty
+            // ErrorMsg.
             if (!_Disposing)
             {
                 _SerialPort1.Close();
@@ -280,6 +286,7 @@ namespace Patrol.Func
             }
             else
             {
+                _SerialPort1.Close();
                 ErrorMsg = "";
                 return false;
             }
@@ -293,6 +300,7 @@ namespace Patrol.Func
         /// <param name="Time_out">超时时间</param>
         /// <param name="ErrorMsg">输出错误消息</param>
         /// <param name="BarNumber">返回棒号</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool Upload_BarNumber(int Time_out, out string ErrorMsg, out string BarNumber)
         {
             #region 串口状态
@@ -387,7 +395,8 @@ namespace Patrol.Func
             }
             _SerialPort1.Close();
             ErrorMsg = "";
-            return true;
+            // Disposal ends the wait early: false with an empty ErrorMsg.
+            return !_Disposing;
         }
         #endregion
 
@@ -398,6 +407,7 @@ namespace Patrol.Func
         /// <param name="Time_out">超时时间</param>
         /// <param name="ErrorMsg">输出错误消息</param>
         /// <param name="List_DeviceData_Ls">巡更记录</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool Upload_PatrolData(int Time_out, out string ErrorMsg, out List<Class_DeviceData_Senior> List_DeviceData_Ls)
         {
             List<Class_DeviceData_Senior> _List_DeviceData_Ls = new List<Class_DeviceData_Senior>();
@@ -543,7 +553,8 @@ namespace Patrol.Func
             _SerialPort1.Close();
             ErrorMsg = "";
             List_DeviceData_Ls = _List_DeviceData_Ls;
-            return true;
+            // Disposal ends the upload early: false with an empty ErrorMsg and the records so far.
+            return !_Disposing;
         }
         #endregion
 
@@ -554,6 +565,7 @@ namespace Patrol.Func
         /// <param name="Time_out">超时时间</param>
         /// <param name="FilePath">路径文件名</param>
         /// <param name="ErrorMsg">输出错误消息</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool Download_WordStock(int Time_out, string FilePath, out string ErrorMsg)
         {
             #region 串口状态
@@ -575,9 +587,18 @@ namespace Patrol.Func
             }
             #endregion
 
-            // A missing or unreadable file throws out of this method; it is not reported through
-            // ErrorMsg.
-            FileStream FistrFilestream = new FileStream(FilePath, FileMode.Open, FileAccess.Read);
+            // A missing or unreadable file throws out of this method, after the port is closed; it
+            // is not reported through ErrorMsg.
+            FileStream FistrFilestream;
+            try
+            {
+                FistrFilestream = new FileStream(FilePath, FileMode.Open, FileAccess.Read);
+            }
+            catch
+            {
+                _SerialPort1.Close();
+                throw;
+            }
             BinaryReader Searchbinaryreader = new BinaryReader(FistrFilestream);
             int length = (int)FistrFilestream.Length;
             byte[] Checkbyte = new byte[length];
@@ -591,10 +612,10 @@ namespace Patrol.Func
             // is padded with zero bytes. Bytes beyond that size are never sent.
             for (int j = 0; j < 1024; j++)
             {
-                // Stopping on disposal returns false with an empty message; Dispose closes the
-                // port.
+                // Stopping on disposal closes the port and returns false with an empty message.
                 if (_Disposing)
                 {
+                    _SerialPort1.Close();
                     ErrorMsg = "";
                     return false;
                 }
@@ -651,7 +672,8 @@ namespace Patrol.Func
             }
             _SerialPort1.Close();
             ErrorMsg = "";
-            return true;
+            // Disposal ends the wait early: false with an empty ErrorMsg.
+            return !_Disposing;
         }
         #endregion
 
@@ -662,6 +684,7 @@ namespace Patrol.Func
         /// <param name="Time_out">超时时间</param>
         /// <param name="Time">时间</param>
         /// <param name="ErrorMsg">输出错误消息</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool Download_CalibrationTime(int Time_out,string Time, out string ErrorMsg)
         {
             #region 串口状态
@@ -718,7 +741,8 @@ namespace Patrol.Func
             }
             _SerialPort1.Close();
             ErrorMsg = "";
-            return true;
+            // Disposal ends the wait early: false with an empty ErrorMsg.
+            return !_Disposing;
         }
         #endregion
 
@@ -731,6 +755,7 @@ namespace Patrol.Func
         /// <param name="DeviceName">机器名称</param>
         /// <param name="DeviceNumber">机号</param>
         /// <param name="ErrorMsg">输出错误消息</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool Download_DeviceInformation(int Time_out, string CompanyName, string DeviceName, string DeviceNumber, out string ErrorMsg)
         {
             #region 串口状态
@@ -757,8 +782,8 @@ namespace Patrol.Func
             byte[] CompanyName_Byte = System.Text.Encoding.Default.GetBytes(CompanyName);
             byte[] DeviceName_Byte = System.Text.Encoding.Default.GetBytes(DeviceName);
             // Must contain only decimal digits. PadLeft does not shorten, so only the first 8
-            // characters are used. A non-digit makes Convert.ToInt32 throw after the port is
-            // already open.
+            // characters are used. A non-digit makes Convert.ToInt32 throw, after the port is
+            // closed.
             DeviceNumber = DeviceNumber.PadLeft(8, '0');
             // Data length 0x80 means 128 bytes: company 32, device name 16, device number 4 and
             // zero fill 76.
@@ -781,7 +806,15 @@ namespace Patrol.Func
             {
                 // Each digit becomes one hex nibble, so "1234" is padded to "00001234" and sent as
                 // 00 00 12 34.
-                J2 += Convert.ToInt32(DeviceNumber.Substring(i, 1)).ToString("X");
+                try
+                {
+                    J2 += Convert.ToInt32(DeviceNumber.Substring(i, 1)).ToString("X");
+                }
+                catch
+                {
+                    _SerialPort1.Close();
+                    throw;
+                }
             }
             J = J + J2;
             J2 = "";
@@ -819,7 +852,8 @@ namespace Patrol.Func
             }
             _SerialPort1.Close();
             ErrorMsg = "";
-            return true;
+            // Disposal ends the wait early: false with an empty ErrorMsg.
+            return !_Disposing;
         }
         #endregion
 
@@ -829,6 +863,7 @@ namespace Patrol.Func
         /// </summary>
         /// <param name="Time_out">超时时间</param>
         /// <param name="ErrorMsg">输出错误消息</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool Download_DeleteRecords(int Time_out, out string ErrorMsg)
         {
             #region 串口状态
@@ -881,13 +916,15 @@ namespace Patrol.Func
                 }
             }
             _SerialPort1.Close();
+            // Disposal ends the wait without an acknowledgement.
+            bool Acknowledged = !_Disposing;
 
             // Success is returned only 2 seconds after the acknowledgement, and the calling thread
             // is blocked for that time.
             System.Threading.Thread.Sleep(2000);
 
             ErrorMsg = "";
-            return true;
+            return Acknowledged;
         }
         #endregion
 
@@ -900,6 +937,7 @@ namespace Patrol.Func
         /// <param name="Object_Place">地点object对象</param>
         /// <param name="Object_Event">事件object对象</param>
         /// <param name="ErrorMsg">输出错误消息</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool Download_Records_Fingers(int Time_out, object Object_User, object Object_Place, object Object_Event, out string ErrorMsg)
         {
             #region 串口状态
@@ -973,7 +1011,7 @@ namespace Patrol.Func
             // Users go 16 per packet. A full packet holds 256 bytes; the last holds the rest at 16
             // bytes each. For 20 users, Num is 2 and the packets carry 256 and 64 bytes. With no
             // users, no packet is sent.
-            for (int Number = 0; Number < Num; Number++)
+            for (int Number = 0; Number < Num && !_Disposing; Number++)
             {
                 if (Number < (Num - 1))
                 {
@@ -1056,7 +1094,7 @@ namespace Patrol.Func
             Num = (int)Math.Ceiling((double)Data_Total / 4);
             // Places go 4 per packet at 64 bytes each: card 4, name 26, event list 30, number 2
             // and 2 zero bytes. For 5 places the packets carry 256 and 64 bytes.
-            for (int Number = 0; Number < Num; Number++)
+            for (int Number = 0; Number < Num && !_Disposing; Number++)
             {
                 if (Number < (Num - 1))
                 {
@@ -1151,7 +1189,7 @@ namespace Patrol.Func
             Num = (int)Math.Ceiling((double)Packet_Total / 2);
             // Events go 2 per packet at 128 bytes each: number 1, name 32, and five states of 19
             // bytes. For 3 events the packets carry 256 and 128 bytes.
-            for (int Number = 0; Number < Num; Number++)
+            for (int Number = 0; Number < Num && !_Disposing; Number++)
             {
                 if (Number < (Num - 1))
                 {
@@ -1244,7 +1282,7 @@ namespace Patrol.Func
             // fingerprints are set. cnt1 is the finger (0 to 3) and cnt2 is the user. For 20 users
             // that is 80 packets, numbered 0 to 79.
             int cnt1 = 0, cnt2 = 0;
-            for (int Number = 0; Number < Num; Number++)
+            for (int Number = 0; Number < Num && !_Disposing; Number++)
             {
                 Datalen = 256;
                 J = "B946" + Num.ToString("X4") + Number.ToString("X4") + Datalen.ToString("X4");
@@ -1342,7 +1380,8 @@ namespace Patrol.Func
 
             _SerialPort1.Close();
             ErrorMsg = "";
-            return true;
+            // Disposal ends the wait early: false with an empty ErrorMsg.
+            return !_Disposing;
         }
         #endregion
 
@@ -1355,6 +1394,7 @@ namespace Patrol.Func
         /// <param name="Object_Place">地点object对象</param>
         /// <param name="Object_Event">事件object对象</param>
         /// <param name="ErrorMsg">输出错误消息</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool Download_Records(int Time_out, object Object_User, object Object_Place, object Object_Event, out string ErrorMsg)
         {
             #region 串口状态
@@ -1423,7 +1463,7 @@ namespace Patrol.Func
             //下载人员
             Num = (int)Math.Ceiling((double)User_Count / 16);
             // 16 users per packet, 16 bytes each, as in Download_Records_Fingers.
-            for (int Number = 0; Number < Num; Number++)
+            for (int Number = 0; Number < Num && !_Disposing; Number++)
             {
                 if (Number < (Num - 1))
                 {
@@ -1498,7 +1538,7 @@ namespace Patrol.Func
             //下载地点
             Num = (int)Math.Ceiling((double)Data_Total / 4);
             // 4 places per packet, 64 bytes each.
-            for (int Number = 0; Number < Num; Number++)
+            for (int Number = 0; Number < Num && !_Disposing; Number++)
             {
                 if (Number < (Num - 1))
                 {
@@ -1585,7 +1625,7 @@ namespace Patrol.Func
             //下载事件
             Num = (int)Math.Ceiling((double)Packet_Total / 2);
             // 2 events per packet, 128 bytes each.
-            for (int Number = 0; Number < Num; Number++)
+            for (int Number = 0; Number < Num && !_Disposing; Number++)
             {
                 if (Number < (Num - 1))
                 {
@@ -1671,7 +1711,8 @@ namespace Patrol.Func
 
             _SerialPort1.Close();
             ErrorMsg = "";
-            return true;
+            // Disposal ends the wait early: false with an empty ErrorMsg.
+            return !_Disposing;
         }
         #endregion
     }
