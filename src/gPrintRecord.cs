@@ -19,7 +19,7 @@ namespace Patrol
         private string m_strQuery;
         private BindingSource softInfoBindingSource;
         private BindingSource RInfoBingingSource;
-        private dsGCheckpoint m_RecordInfo;
+        private dsGCheckpoint m_checkpoint;
         private BindingSource personSoftIBSource;
         private BindingSource personRecordIBSource;
         private dsGPerson m_person;
@@ -53,10 +53,10 @@ namespace Patrol
             ReportDataSource reportDataSource = new ReportDataSource();
             ReportDataSource reportDataSource2 = new ReportDataSource();
             this.softInfoBindingSource = new BindingSource(this.components);
-            this.m_RecordInfo = new dsGCheckpoint();
+            this.m_checkpoint = new dsGCheckpoint();
             this.RInfoBingingSource = new BindingSource(this.components);
             ((ISupportInitialize)this.softInfoBindingSource).BeginInit();
-            this.m_RecordInfo.BeginInit();
+            this.m_checkpoint.BeginInit();
             ((ISupportInitialize)this.RInfoBingingSource).BeginInit();
             base.SuspendLayout();
             // These names must match the dataset names declared inside the embedded .rdlc, or the
@@ -78,11 +78,11 @@ namespace Patrol
             this.Init_DTime();
             // Each dataset gets exactly one SoftInfo header row: company name, then ST, then ET.
             // ST and ET must be set before Load or the header period is null.
-            DataRow dataRow = this.m_RecordInfo.SoftInfo.NewRow();
+            DataRow dataRow = this.m_checkpoint.SoftInfo.NewRow();
             dataRow[0] = LuangeMode.CompanyName;
             dataRow[1] = this.startTime;
             dataRow[2] = this.endTime;
-            this.m_RecordInfo.SoftInfo.Rows.Add(dataRow);
+            this.m_checkpoint.SoftInfo.Rows.Add(dataRow);
             dataRow = this.m_person.SoftInfo.NewRow();
             dataRow[0] = LuangeMode.CompanyName;
             dataRow[1] = this.startTime;
@@ -101,7 +101,7 @@ namespace Patrol
             // m_strQuery is wrapped as a derived table, so it must be a complete SELECT that
             // exposes s_placename, s_person, s_patrolno and s_patroltime. STQ must be set before
             // the form loads.
-            string text = "select s_placename,count(s_placename) from (" + this.m_strQuery + ") group by s_placename";
+            string strsql = "select s_placename,count(s_placename) from (" + this.m_strQuery + ") group by s_placename";
             OleDbConnection oleDbConnection = new OleDbConnection("Provider=Microsoft.Jet.Oledb.4.0;Data Source=" + LuangeMode.mMdbPath + ";Jet OLEDB:Database Password=" + Properties.Resources.PWD);
             try
             {
@@ -113,34 +113,34 @@ namespace Patrol
                 return;
             }
             DataTable selectTable = new DataTable();
-            OleDbDataAdapter oleDbDataAdapter = new OleDbDataAdapter(text, oleDbConnection);
+            OleDbDataAdapter oleDbDataAdapter = new OleDbDataAdapter(strsql, oleDbConnection);
             try
             {
                 oleDbDataAdapter.Fill(selectTable);
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                MessageBox.Show(ex2.Message);
+                MessageBox.Show(ex.Message);
                 oleDbConnection.Close();
                 return;
             }
             int count = selectTable.Rows.Count;
             if (count > 0)
             {
-                // Split into num groups so that no group holds more than 21 rows. Example: 50
-                // places give num = 50/21+1 = 3 and num2 = 50/3+1 = 17, so rows 0-16 get group 1,
-                // 17-33 get 2 and 34-49 get 3. Group numbers never exceed num, because num * num2
-                // > count.
-                int num = count / 21 + 1;
-                int num2 = count / num + 1;
+                // Split into nGroups groups so that no group holds more than 21 rows. Example: 50
+                // places give nGroups = 50/21+1 = 3 and nGroupSize = 50/3+1 = 17, so rows 0-16 get
+                // group 1, 17-33 get 2 and 34-49 get 3. Group numbers never exceed nGroups,
+                // because nGroups * nGroupSize > count.
+                int nGroups = count / 21 + 1;
+                int nGroupSize = count / nGroups + 1;
                 for (int i = 0; i < count; i++)
                 {
-                    dataRow = this.m_RecordInfo.RecordInfo.NewRow();
-                    string text2 = selectTable.Rows[i][0].ToString();
-                    dataRow[0] = text2;
+                    dataRow = this.m_checkpoint.RecordInfo.NewRow();
+                    string strName = selectTable.Rows[i][0].ToString();
+                    dataRow[0] = strName;
                     // A null group key also arrives here as "", because DBNull.ToString() returns
                     // an empty string, so null and empty names share the "[Default]" label.
-                    if (text2 == "")
+                    if (strName == "")
                     {
                         dataRow[0] = "[Default]";
                     }
@@ -149,21 +149,21 @@ namespace Patrol
                     dataRow[1] = (int)selectTable.Rows[i][1];
                     // Column 2 is the 1-based group number the checkpoint report uses to split the
                     // rows.
-                    dataRow[2] = i / num2 + 1;
-                    this.m_RecordInfo.RecordInfo.Rows.Add(dataRow);
+                    dataRow[2] = i / nGroupSize + 1;
+                    this.m_checkpoint.RecordInfo.Rows.Add(dataRow);
                 }
             }
             selectTable.Clear();
-            text = "select s_person,count(s_person) from (" + this.m_strQuery + ") group by s_person";
-            oleDbDataAdapter = new OleDbDataAdapter(text, oleDbConnection);
+            strsql = "select s_person,count(s_person) from (" + this.m_strQuery + ") group by s_person";
+            oleDbDataAdapter = new OleDbDataAdapter(strsql, oleDbConnection);
             selectTable = new DataTable();
             try
             {
                 oleDbDataAdapter.Fill(selectTable);
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                MessageBox.Show(ex3.Message);
+                MessageBox.Show(ex.Message);
                 oleDbConnection.Close();
                 return;
             }
@@ -171,33 +171,33 @@ namespace Patrol
             if (count > 0)
             {
                 // Same grouping as for checkpoints, with at most 16 rows per group.
-                int num3 = count / 16 + 1;
-                int num4 = count / num3 + 1;
-                for (int j = 0; j < count; j++)
+                int nGroups = count / 16 + 1;
+                int nGroupSize = count / nGroups + 1;
+                for (int i = 0; i < count; i++)
                 {
                     dataRow = this.m_person.RecordInfo.NewRow();
-                    string text3 = selectTable.Rows[j][0].ToString();
-                    dataRow[0] = text3;
-                    if (text3 == "")
+                    string strName = selectTable.Rows[i][0].ToString();
+                    dataRow[0] = strName;
+                    if (strName == "")
                     {
                         dataRow[0] = "[Default]";
                     }
-                    dataRow[1] = (int)selectTable.Rows[j][1];
-                    dataRow[2] = j / num4 + 1;
+                    dataRow[1] = (int)selectTable.Rows[i][1];
+                    dataRow[2] = i / nGroupSize + 1;
                     this.m_person.RecordInfo.Rows.Add(dataRow);
                 }
             }
             selectTable.Clear();
-            text = "select s_patrolno,count(s_patrolno) from (" + this.m_strQuery + ") group by s_patrolno";
-            oleDbDataAdapter = new OleDbDataAdapter(text, oleDbConnection);
+            strsql = "select s_patrolno,count(s_patrolno) from (" + this.m_strQuery + ") group by s_patrolno";
+            oleDbDataAdapter = new OleDbDataAdapter(strsql, oleDbConnection);
             selectTable = new DataTable();
             try
             {
                 oleDbDataAdapter.Fill(selectTable);
             }
-            catch (Exception ex4)
+            catch (Exception ex)
             {
-                MessageBox.Show(ex4.Message);
+                MessageBox.Show(ex.Message);
                 oleDbConnection.Close();
                 return;
             }
@@ -205,36 +205,36 @@ namespace Patrol
             if (count > 0)
             {
                 // Same grouping, with at most 26 rows per group.
-                int num5 = count / 26 + 1;
-                int num6 = count / num5 + 1;
-                for (int k = 0; k < count; k++)
+                int nGroups = count / 26 + 1;
+                int nGroupSize = count / nGroups + 1;
+                for (int i = 0; i < count; i++)
                 {
                     dataRow = this.m_patrol.RecordInfo.NewRow();
-                    string text4 = selectTable.Rows[k][0].ToString();
-                    dataRow[0] = text4;
-                    if (text4 == "")
+                    string strName = selectTable.Rows[i][0].ToString();
+                    dataRow[0] = strName;
+                    if (strName == "")
                     {
                         dataRow[0] = "[Default]";
                     }
-                    dataRow[1] = (int)selectTable.Rows[k][1];
-                    dataRow[2] = k / num6 + 1;
+                    dataRow[1] = (int)selectTable.Rows[i][1];
+                    dataRow[2] = i / nGroupSize + 1;
                     this.m_patrol.RecordInfo.Rows.Add(dataRow);
                 }
             }
             selectTable.Clear();
             // In Jet's Format, "mm" after "yyyy-" means month, so rows group by calendar day and
             // the key text is yyyy-mm-dd.
-            text = "select Format(s_patroltime,\"yyyy-mm-dd\"),count(*) from (" + this.m_strQuery + ") group by Format(s_patroltime,\"yyyy-mm-dd\")";
-            oleDbDataAdapter = new OleDbDataAdapter(text, oleDbConnection);
+            strsql = "select Format(s_patroltime,\"yyyy-mm-dd\"),count(*) from (" + this.m_strQuery + ") group by Format(s_patroltime,\"yyyy-mm-dd\")";
+            oleDbDataAdapter = new OleDbDataAdapter(strsql, oleDbConnection);
             selectTable = new DataTable();
             try
             {
                 oleDbDataAdapter.Fill(selectTable);
             }
-            catch (Exception ex5)
+            catch (Exception ex)
             {
                 // Unlike the other three queries, this message also shows the query text.
-                MessageBox.Show(ex5.Message + text);
+                MessageBox.Show(ex.Message + strsql);
                 oleDbConnection.Close();
                 return;
             }
@@ -242,19 +242,19 @@ namespace Patrol
             if (count > 0)
             {
                 // Same grouping, with at most 26 rows per group.
-                int num7 = count / 26 + 1;
-                int num8 = count / num7 + 1;
-                for (int l = 0; l < count; l++)
+                int nGroups = count / 26 + 1;
+                int nGroupSize = count / nGroups + 1;
+                for (int i = 0; i < count; i++)
                 {
                     dataRow = this.m_dtime.RecordInfo.NewRow();
-                    string text5 = selectTable.Rows[l][0].ToString();
-                    dataRow[0] = text5;
-                    if (text5 == "")
+                    string strName = selectTable.Rows[i][0].ToString();
+                    dataRow[0] = strName;
+                    if (strName == "")
                     {
                         dataRow[0] = "[Default]";
                     }
-                    dataRow[1] = (int)selectTable.Rows[l][1];
-                    dataRow[2] = l / num8 + 1;
+                    dataRow[1] = (int)selectTable.Rows[i][1];
+                    dataRow[2] = i / nGroupSize + 1;
                     this.m_dtime.RecordInfo.Rows.Add(dataRow);
                 }
             }
@@ -262,8 +262,8 @@ namespace Patrol
             oleDbConnection.Close();
             // Binding happens only after all four tables are filled, so each report sees complete
             // data when it first renders.
-            this.softInfoBindingSource.DataSource = this.m_RecordInfo.SoftInfo;
-            this.RInfoBingingSource.DataSource = this.m_RecordInfo.RecordInfo;
+            this.softInfoBindingSource.DataSource = this.m_checkpoint.SoftInfo;
+            this.RInfoBingingSource.DataSource = this.m_checkpoint.RecordInfo;
             this.personSoftIBSource.DataSource = this.m_person.SoftInfo;
             this.personRecordIBSource.DataSource = this.m_person.RecordInfo;
             this.patrolNoSoftSource.DataSource = this.m_patrol.SoftInfo;
@@ -271,7 +271,7 @@ namespace Patrol
             this.dtimeSoftSource.DataSource = this.m_dtime.SoftInfo;
             this.dtimeRecordSource.DataSource = this.m_dtime.RecordInfo;
             ((ISupportInitialize)this.softInfoBindingSource).EndInit();
-            this.m_RecordInfo.EndInit();
+            this.m_checkpoint.EndInit();
             ((ISupportInitialize)this.RInfoBingingSource).EndInit();
             ((ISupportInitialize)this.personSoftIBSource).EndInit();
             this.m_person.EndInit();
