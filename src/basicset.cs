@@ -56,11 +56,11 @@ namespace Patrol
         object m_objOpt = System.Reflection.Missing.Value;
 
         /// <summary>
-        /// Parallel lists filled together by getCarInfo. Index i in m_strCarID and index i in
-        /// m_strCarName describe the same grid row.
+        /// Parallel lists filled together by getCardInfo. Index i in m_strCardID and index i in
+        /// m_strCardName describe the same grid row.
         /// </summary>
-        private List<string> m_strCarID = new List<string>();
-        private List<string> m_strCarName = new List<string>();
+        private List<string> m_strCardID = new List<string>();
+        private List<string> m_strCardName = new List<string>();
 
         #endregion
 
@@ -226,19 +226,18 @@ namespace Patrol
         {
             int nposition = 1;
             int ncount = 0;
-            // Each 11-byte record from USB_ReadDataEx2 is split: bytes 0–4 go into byButtonTime
-            // and bytes 5–10 into byButtonID. The tag number shown later is built from
-            // byButtonTime, so it comes from the first five bytes.
-            byte[,] byButtonID = new byte[65001,6];
-            byte[,] byButtonTime = new byte[65001,5];
+            // Each 11-byte record from USB_ReadDataEx2 is split: bytes 0–4, the tag number, go
+            // into byButtonID and bytes 5–10 into byButtonTime.
+            byte[,] byButtonTime = new byte[65001,6];
+            byte[,] byButtonID = new byte[65001,5];
             byte[] byRealID = new byte[4];
-            int m_nReadID=0;
+            int nReadID=0;
             int findID = 0;
             byte[,] byTime = new byte[13001, 11];
             // Up to five tries to get the reader number; stops at the first success.
             for (int i = 0; i < 5; i++ )
             {
-                findID = Usb_Hua_GetID(ref m_nReadID);
+                findID = Usb_Hua_GetID(ref nReadID);
                 if (findID == 1)
                 {
                     break;
@@ -304,17 +303,17 @@ namespace Patrol
 
                 for (int i = 0; i < nstep;i++ )
                 {
-                    byButtonTime[i1, 0] = byTime[i, 0];
-                    byButtonTime[i1, 1] = byTime[i, 1];
-                    byButtonTime[i1, 2] = byTime[i, 2];
-                    byButtonTime[i1, 3] = byTime[i, 3];
-                    byButtonTime[i1, 4] = byTime[i, 4];
-                    byButtonID[i1, 0] = byTime[i, 5];
-                    byButtonID[i1, 1] = byTime[i, 6];
-                    byButtonID[i1, 2] = byTime[i, 7];
-                    byButtonID[i1, 3] = byTime[i, 8];
-                    byButtonID[i1, 4] = byTime[i, 9];
-                    byButtonID[i1, 5] = byTime[i, 10];
+                    byButtonID[i1, 0] = byTime[i, 0];
+                    byButtonID[i1, 1] = byTime[i, 1];
+                    byButtonID[i1, 2] = byTime[i, 2];
+                    byButtonID[i1, 3] = byTime[i, 3];
+                    byButtonID[i1, 4] = byTime[i, 4];
+                    byButtonTime[i1, 0] = byTime[i, 5];
+                    byButtonTime[i1, 1] = byTime[i, 6];
+                    byButtonTime[i1, 2] = byTime[i, 7];
+                    byButtonTime[i1, 3] = byTime[i, 8];
+                    byButtonTime[i1, 4] = byTime[i, 9];
+                    byButtonTime[i1, 5] = byTime[i, 10];
                     i1++;
                 }
                 i2 = i2 + nstep;
@@ -323,10 +322,10 @@ namespace Patrol
 
 
             string str;
-            // Reader number is the fixed prefix "0909" plus the high and low byte of m_nReadID as
+            // Reader number is the fixed prefix "0909" plus the high and low byte of nReadID as
             // two hex digits each. For example, 300 gives 300/256 = 1 and 300%256 = 0x2C, so
             // "0909012C".
-            str = string.Format("0909{0:X02}{1:X02}", m_nReadID / 256, m_nReadID % 256);
+            str = string.Format("0909{0:X02}{1:X02}", nReadID / 256, nReadID % 256);
             myListBox("发现巡检器号:" + str, nposition);
             nposition++;
             // In mode 3 only the reader is registered, and the method returns before any tag
@@ -443,7 +442,7 @@ namespace Patrol
 
                 // Ten uppercase hex characters. Hashtable string keys compare case-sensitively, so
                 // stored IDs must use the same case to be found.
-                string strButton = string.Format("{0:X02}{1:X02}{2:X02}{3:X02}{4:X02}", byButtonTime[index, 0], byButtonTime[index, 1], byButtonTime[index, 2], byButtonTime[index, 3], byButtonTime[index, 4]);
+                string strButton = string.Format("{0:X02}{1:X02}{2:X02}{3:X02}{4:X02}", byButtonID[index, 0], byButtonID[index, 1], byButtonID[index, 2], byButtonID[index, 3], byButtonID[index, 4]);
                 myListBox("发现编号:" + strButton, nposition);
                 nposition++;
                 if (!hashtable.ContainsKey(strButton))
@@ -1008,7 +1007,7 @@ namespace Patrol
                 return;
             }
             myRefresh();
-            OutPutCsvFile(ref dataGridView1,"Basic Data");
+            OutPutXlsFile(ref dataGridView1,"Basic Data");
             
             
         }
@@ -1018,7 +1017,7 @@ namespace Patrol
         /// row i goes to sheet row i + 2. Column widths are in 1/256 of a character, so 15 * 256 is
         /// 15 characters.
         /// </summary>
-        public void OutPutCsvFile(ref DataGridView dataGrid, string fileName)
+        public void OutPutXlsFile(ref DataGridView dataGrid, string fileName)
         {
 
             if (dataGrid.Rows.Count <= 0)
@@ -1166,7 +1165,7 @@ namespace Patrol
             }
             // The grid is read on the UI thread and copied into lists, so the loop below does not
             // touch controls.
-            getCarInfo();
+            getCardInfo();
 
             Hashtable ht = new Hashtable(5,0.2f);
             OleDbCommand cmd=new OleDbCommand("select s_patrolnum,s_data from tpatrolno order by s_autonum", m_connection);
@@ -1219,7 +1218,7 @@ namespace Patrol
             }
             //上传数据
             myListBox("开始上传信息", 0);
-            for (int i = 0; i < m_strCarID.Count; i++)
+            for (int i = 0; i < m_strCardID.Count; i++)
             {
                 bool blFind = false;
                 for(int j=0;j<3;j++)
@@ -1228,10 +1227,10 @@ namespace Patrol
                     {
                         // name is URL-encoded; card and type are sent as they are. The token
                         // travels in the Authorization header.
-                        myJsonBack2 ret = LuangeMode.TransJson2(PostData(LuangeMode.UPA + "checkpoint", "name=" + HttpUtility.UrlEncode( m_strCarName[i]) + "&card=" + m_strCarID[i] + "&type=" + m_nMode, strdata));
+                        myJsonBack2 ret = LuangeMode.TransJson2(PostData(LuangeMode.UPA + "checkpoint", "name=" + HttpUtility.UrlEncode( m_strCardName[i]) + "&card=" + m_strCardID[i] + "&type=" + m_nMode, strdata));
                         if (ret.code == 0)
                         {
-                            myListBox(m_strCarID[i] + ":上传成功", 0);
+                            myListBox(m_strCardID[i] + ":上传成功", 0);
                             blFind = true;
                             break;
                         }
@@ -1254,7 +1253,7 @@ namespace Patrol
                 }
                 if (!blFind)
                 {
-                    myListBox(m_strCarID[i] + ":上传失败", 0);
+                    myListBox(m_strCardID[i] + ":上传失败", 0);
                     m_flag = false;
                     return;
                 }
@@ -1319,20 +1318,20 @@ namespace Patrol
             }
         }
 
-        private void getCarInfo()
+        private void getCardInfo()
         {
             if (this.InvokeRequired)
             {
-                this.Invoke(new dg_Refash(getCarInfo));
+                this.Invoke(new dg_Refash(getCardInfo));
                 return;
             }
-            m_strCarID.Clear();
-            m_strCarName.Clear();
+            m_strCardID.Clear();
+            m_strCardName.Clear();
 
             for (int i = 0; i < dataGridView1.Rows.Count; i++)
             {
-                m_strCarID.Add(dataGridView1.Rows[i].Cells[0].Value.ToString());
-                m_strCarName.Add(dataGridView1.Rows[i].Cells[1].Value.ToString());
+                m_strCardID.Add(dataGridView1.Rows[i].Cells[0].Value.ToString());
+                m_strCardName.Add(dataGridView1.Rows[i].Cells[1].Value.ToString());
 
             }
         }
