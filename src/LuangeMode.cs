@@ -24,7 +24,6 @@ namespace Patrol
         /// </summary>
         public static int UD = Convert.ToInt32(ConfigurationManager.AppSettings["UD"] ?? "0");
         public static string StrProxy = ConfigurationManager.AppSettings["StrProxy"] ?? "";
-        public static int nPort = Convert.ToInt32(ConfigurationManager.AppSettings["nPort"] ?? "0");
         /// <summary>
         /// 上传服务器地址.
         /// </summary>

@@ -53,8 +53,6 @@ namespace Patrol
         /// </summary>
         private int m_nCount;
 
-        object m_objOpt = System.Reflection.Missing.Value;
-
         /// <summary>
         /// Parallel lists filled together by getCardInfo. Index i in m_strCardID and index i in
         /// m_strCardName describe the same grid row.
@@ -230,7 +228,6 @@ namespace Patrol
             // into byButtonID and bytes 5–10 into byButtonTime.
             byte[,] byButtonTime = new byte[65001,6];
             byte[,] byButtonID = new byte[65001,5];
-            byte[] byRealID = new byte[4];
             int nReadID=0;
             int findID = 0;
             byte[,] byTime = new byte[13001, 11];
@@ -459,8 +456,7 @@ namespace Patrol
                 }
                 else
                 {
-                    myBasicQuery mytable = new myBasicQuery();
-                    mytable = (myBasicQuery)hashtable[strButton];
+                    myBasicQuery mytable = (myBasicQuery)hashtable[strButton];
                     string strQueryPoint = mytable.SName;
                     int nQueryMode = mytable.NMode;
                     string nstrModeName = null;
@@ -678,8 +674,7 @@ namespace Patrol
                 }
                 else
                 {
-                    myBasicQuery mytable = new myBasicQuery();
-                    mytable = (myBasicQuery)hashtable[strButton];
+                    myBasicQuery mytable = (myBasicQuery)hashtable[strButton];
                     string strQueryPoint = mytable.SName;
                     int nQueryMode = mytable.NMode;
                     string nstrModeName = null;
@@ -1096,11 +1091,11 @@ namespace Patrol
                     rrr.Cells[2].CellStyle.SetFont(font2);
                 }
 
-                FileStream writefile = new FileStream(saveDialog.FileName.ToString(), FileMode.Create);
+                FileStream writefile = new FileStream(saveDialog.FileName, FileMode.Create);
                 workbook.Write(writefile);
                 writefile.Close();
                 // Opens the saved file with the program registered for .xls.
-                System.Diagnostics.Process.Start(saveDialog.FileName.ToString());
+                System.Diagnostics.Process.Start(saveDialog.FileName);
 
             }
         }
@@ -1202,7 +1197,6 @@ namespace Patrol
                 if (de.Value.ToString() != "")
                 {
                     strdata = de.Value.ToString();
-                    string strid = de.Key.ToString();
                 }
             }
             if (strdata == "")
@@ -1388,7 +1382,6 @@ namespace Patrol
 
             catch (Exception)
             {
-                writer = null;
                 myListBox("连接服务器失败", 0);
                 return "";
             }
@@ -1411,11 +1404,6 @@ namespace Patrol
             using (StreamReader myreader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
             {
                 Byte[] vv = Encoding.Default.GetBytes(myreader.ReadToEnd());
-                StringBuilder sb = new StringBuilder();
-                for (int i = 0; i < vv.Length; i++)
-                {
-                    sb.Append(string.Format("{0:X02}-", vv[i]));
-                }
                 // The reply is URL-decoded before it is returned, so percent escapes arrive as
                 // plain text.
                 return HttpUtility.UrlDecode(Encoding.Default.GetString(vv));
@@ -1448,7 +1436,6 @@ namespace Patrol
 
             catch (Exception)
             {
-                writer = null;
                 MessageBox.Show("连接服务器失败!");
                 return "";
             }
@@ -1469,11 +1456,6 @@ namespace Patrol
             using (StreamReader myreader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
             {
                 Byte[] vv = Encoding.Default.GetBytes(myreader.ReadToEnd());
-                StringBuilder sb = new StringBuilder();
-                for (int i = 0; i < vv.Length; i++)
-                {
-                    sb.Append(string.Format("{0:X02}-", vv[i]));
-                }
                 return HttpUtility.UrlDecode(Encoding.Default.GetString(vv));
 
             }
@@ -1629,7 +1611,6 @@ namespace Patrol
                             nColumnNum = 3;
                         }
                         string[] str = { "", "", "" };
-                        noffset = 0;
                         for (noffset = 0; noffset < nColumnNum; noffset++)
                         {
                             if (row.GetCell(noffset) != null)
@@ -1672,8 +1653,7 @@ namespace Patrol
                             }
                             else
                             {
-                                myBasicQuery mytable = new myBasicQuery();
-                                mytable = (myBasicQuery)hashtable[str[0]];
+                                myBasicQuery mytable = (myBasicQuery)hashtable[str[0]];
                                 string strQueryPoint = mytable.SName;
                                 int nQueryMode = mytable.NMode;
                                 string nstrModeName = null;
@@ -1752,8 +1732,6 @@ namespace Patrol
 
             if (MessageBox.Show("请确认要删除巡检器里的数据", "提示", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) != DialogResult.Yes) return;
 
-            int nport = LuangeMode.nPort;
-            
 
             int nDeleteFlag=0;
             for (int n = 0; n < 5; n++)
@@ -1784,10 +1762,9 @@ namespace Patrol
                 MessageBox.Show(Properties.Resources.ReadError2);
                 return;
             }
-            string strLog = "";
             // Log mode 4 marks clearing of device data.
             string strwritelog = "insert into tOperatorRz(s_user,s_data,s_mode,s_datetime) values(?,?,4,#" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "#)";
-            write_RJ(m_connection, strwritelog, LuangeMode.StrUserName, "删除数据" + strLog);
+            write_RJ(m_connection, strwritelog, LuangeMode.StrUserName, "删除数据");
 
             MessageBox.Show("删除数据成功");
         }

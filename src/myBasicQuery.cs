@@ -5,8 +5,6 @@ namespace Patrol
     /// </summary>
     public class myBasicQuery : myRecordInfo
     {
-        public myBasicQuery() { }
-
         public myBasicQuery(string id, string name, int mode) : base(name, mode) { }
     }
 }
