@@ -459,22 +459,22 @@ namespace Patrol
                     myBasicQuery mytable = (myBasicQuery)hashtable[strButton];
                     string strQueryPoint = mytable.SName;
                     int nQueryMode = mytable.NMode;
-                    string nstrModeName = null;
+                    string strModeName = null;
                     // Any type other than 0 or 1 is shown as an event.
                     switch (nQueryMode)
                     {
                         case 0:
-                            nstrModeName = "巡更点";
+                            strModeName = "巡更点";
                             break;
                         case 1:
-                            nstrModeName = "人员";
+                            strModeName = "人员";
                             break;
                         default:
-                            nstrModeName = "事件";
+                            strModeName = "事件";
                             break;
                     }
 
-                    myListBox(strButton + " 已注册:" + strQueryPoint + "(" + nstrModeName + ")", nposition);
+                    myListBox(strButton + " 已注册:" + strQueryPoint + "(" + strModeName + ")", nposition);
                     nposition++;
                 }
 
@@ -677,21 +677,21 @@ namespace Patrol
                     myBasicQuery mytable = (myBasicQuery)hashtable[strButton];
                     string strQueryPoint = mytable.SName;
                     int nQueryMode = mytable.NMode;
-                    string nstrModeName = null;
+                    string strModeName = null;
                     switch (nQueryMode)
                     {
                         case 0:
-                            nstrModeName = "巡更点";
+                            strModeName = "巡更点";
                             break;
                         case 1:
-                            nstrModeName = "人员";
+                            strModeName = "人员";
                             break;
                         default:
-                            nstrModeName = "事件";
+                            strModeName = "事件";
                             break;
                     }
 
-                    myListBox(strButton + " 已注册:" + strQueryPoint + "(" + nstrModeName + ")", nposition);
+                    myListBox(strButton + " 已注册:" + strQueryPoint + "(" + strModeName + ")", nposition);
                     nposition++;
 
                 }
@@ -1077,18 +1077,18 @@ namespace Patrol
                 for (int i = 0; i < dataGridView1.Rows.Count; i++)
                 {
                     int n = 2 + i;
-                    NPOI.HSSF.UserModel.HSSFRow rrr = (NPOI.HSSF.UserModel.HSSFRow)sheet.CreateRow(n);
+                    NPOI.HSSF.UserModel.HSSFRow rowData = (NPOI.HSSF.UserModel.HSSFRow)sheet.CreateRow(n);
                     string column1 = dataGridView1.Rows[i].Cells[0].Value.ToString();
                     string column2 = dataGridView1.Rows[i].Cells[1].Value.ToString();
                     string column3 = dataGridView1.Rows[i].Cells[2].Value.ToString();
 
-                    rrr.CreateCell(0).SetCellValue(column1);
-                    rrr.CreateCell(1).SetCellValue(column2);
-                    rrr.CreateCell(2).SetCellValue(column3);
+                    rowData.CreateCell(0).SetCellValue(column1);
+                    rowData.CreateCell(1).SetCellValue(column2);
+                    rowData.CreateCell(2).SetCellValue(column3);
 
-                    rrr.Cells[0].CellStyle.SetFont(font2);
-                    rrr.Cells[1].CellStyle.SetFont(font2);
-                    rrr.Cells[2].CellStyle.SetFont(font2);
+                    rowData.Cells[0].CellStyle.SetFont(font2);
+                    rowData.Cells[1].CellStyle.SetFont(font2);
+                    rowData.Cells[2].CellStyle.SetFont(font2);
                 }
 
                 FileStream writefile = new FileStream(saveDialog.FileName, FileMode.Create);
@@ -1403,10 +1403,10 @@ namespace Patrol
             //服务端返回
             using (StreamReader myreader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
             {
-                Byte[] vv = Encoding.Default.GetBytes(myreader.ReadToEnd());
+                Byte[] byReply = Encoding.Default.GetBytes(myreader.ReadToEnd());
                 // The reply is URL-decoded before it is returned, so percent escapes arrive as
                 // plain text.
-                return HttpUtility.UrlDecode(Encoding.Default.GetString(vv));
+                return HttpUtility.UrlDecode(Encoding.Default.GetString(byReply));
 
             }
 
@@ -1455,8 +1455,8 @@ namespace Patrol
             //服务端返回
             using (StreamReader myreader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
             {
-                Byte[] vv = Encoding.Default.GetBytes(myreader.ReadToEnd());
-                return HttpUtility.UrlDecode(Encoding.Default.GetString(vv));
+                Byte[] byReply = Encoding.Default.GetBytes(myreader.ReadToEnd());
+                return HttpUtility.UrlDecode(Encoding.Default.GetString(byReply));
 
             }
 
@@ -1553,9 +1553,9 @@ namespace Patrol
                     int hang = 0;
                     // LastRowNum is the zero-based index of the last row. A sheet whose only row
                     // is row 0 is therefore reported as having no data.
-                    int lie = sheet.LastRowNum;
+                    int nLastRow = sheet.LastRowNum;
 
-                    if (lie == 0)
+                    if (nLastRow == 0)
                     {
                         m_flag = false;
                         myListBox("没有数据",0);
@@ -1566,7 +1566,7 @@ namespace Patrol
                         return ;
                     }
 
-                    int nNumber = lie + dt2.Rows.Count;
+                    int nNumber = nLastRow + dt2.Rows.Count;
                     hashtable = new Hashtable(nNumber + nNumber * 2 / 10 + 1);
                     //加入以前的数据
                     for (hang = 0; hang < dt2.Rows.Count; hang++)
@@ -1583,9 +1583,9 @@ namespace Patrol
                     IRow row;
                     // Turns the last index into a row count. Row 0 is processed too, so a header
                     // row is rejected by the hex check and only logged.
-                    lie++;
+                    nLastRow++;
                     int nInputNumber = 0;
-                    for (hang = 0; hang < lie; hang++)
+                    for (hang = 0; hang < nLastRow; hang++)
                     {
                         
                         row = sheet.GetRow(hang);
@@ -1656,21 +1656,21 @@ namespace Patrol
                                 myBasicQuery mytable = (myBasicQuery)hashtable[str[0]];
                                 string strQueryPoint = mytable.SName;
                                 int nQueryMode = mytable.NMode;
-                                string nstrModeName = null;
+                                string strModeName = null;
                                 switch (nQueryMode)
                                 {
                                     case 0:
-                                        nstrModeName = "巡更点";
+                                        strModeName = "巡更点";
                                         break;
                                     case 1:
-                                        nstrModeName = "人员";
+                                        strModeName = "人员";
                                         break;
                                     default:
-                                        nstrModeName = "事件";
+                                        strModeName = "事件";
                                         break;
                                 }
 
-                                myListBox(str[0] + " 已注册:" + strQueryPoint + "(" + nstrModeName + ")", 0);
+                                myListBox(str[0] + " 已注册:" + strQueryPoint + "(" + strModeName + ")", 0);
                             }
                         }
                         #endregion
